@@ -79,6 +79,7 @@ namespace AAB
             wc.OpenReadCompleted += new OpenReadCompletedEventHandler(wc_OpenReadCompleted);
 
             string resource = "http://resources.example/AABLoc.xap";
+            if (e.InitParams.ContainsKey("AABLoc")) resource = e.InitParams["AABLoc"];
             Uri resourceUri = new Uri(resource);
             
             wc.OpenReadAsync(resourceUri);

@@ -409,10 +409,10 @@ namespace AAB
                     }
                 }
 
-                // Every second image column is reset to one star, only for even indexes; BindData
-                // then overwrites the widths of the columns in use.
+                // Every image column is reset to one star; BindData then overwrites the widths of the
+                // columns in use.
                 if (sections.ContainsKey("ImageSuggestion") && sections["ImageSuggestion"] != null)
-                    for (int i = 0; i < sections["ImageSuggestion"].maxItems; i += 2)
+                    for (int i = 0; i < sections["ImageSuggestion"].maxItems; i++)
                     {
                         sections["ImageSuggestion"].spItemsImageSuggestion.ColumnDefinitions[i].Width = new GridLength(1, GridUnitType.Star);
                     }
@@ -484,7 +484,7 @@ namespace AAB
                             reader.Read();
                             items2[position].Url = reader.Value;
                             break;
-                        case "Description":
+                        case "Desc":
                             if (discardItem) continue;
                             reader.Read();
                             // Text from the last '[' on becomes the attribution; "Text [Src]"
