@@ -83,7 +83,10 @@ namespace System.Windows
         public SilverlightHost Host { get; private set; }
         public UIElement RootVisual { get; set; }
         public event EventHandler<StartupEventArgs> Startup;
+        // The stand-in never shuts the application down, so Exit is never raised.
+#pragma warning disable CS0067
         public event EventHandler Exit;
+#pragma warning restore CS0067
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
         internal void OnStartup(StartupEventArgs e) { if (Startup != null) Startup(this, e); }
