@@ -240,8 +240,8 @@ namespace AAB
                 ScaleTransform scale = new ScaleTransform();
                 scale.ScaleY = -1;
                 this.grdUI.RenderTransform = scale;
-                this.spSections.RenderTransform = scale;
-                this.grdFooter.RenderTransform = scale;
+                this.spSections.RenderTransform = new ScaleTransform { ScaleY = -1 };
+                this.grdFooter.RenderTransform = new ScaleTransform { ScaleY = -1 };
                 this.recHeaderSeparator.VerticalAlignment = VerticalAlignment.Bottom;
             }
             else

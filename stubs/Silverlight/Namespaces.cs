@@ -11,7 +11,10 @@ namespace System.Windows.Shapes
 
 namespace System.Windows.Media
 {
-    public class Transform { }
+    public class Transform
+    {
+        internal UIElement Element;
+    }
 
     public class ScaleTransform : Transform
     {

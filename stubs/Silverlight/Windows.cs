@@ -141,7 +141,19 @@ namespace System.Windows
         internal UIElement Parent;
         internal int Row, Column;
         public Visibility Visibility { get; set; }
-        public Transform RenderTransform { get; set; }
+        Transform renderTransform;
+        // As in the plug-in, a transform serves one element at a time.
+        public Transform RenderTransform
+        {
+            get { return renderTransform; }
+            set
+            {
+                if (value != null && value.Element != null && value.Element != this) throw new ArgumentException("Value does not fall within the expected range.");
+                if (renderTransform != null) renderTransform.Element = null;
+                renderTransform = value;
+                if (value != null) value.Element = this;
+            }
+        }
         public event MouseButtonEventHandler MouseLeftButtonUp;
 
         internal virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e) { if (MouseLeftButtonUp != null) MouseLeftButtonUp(this, e); }
