@@ -221,6 +221,7 @@ namespace AAB
             selectedItem = -1;
             UnselectCurrentItem();
             items.Clear();
+            items2.Clear();
             sections.Clear();
             sectionPositions.Clear();
             this.spSections.Children.Clear();

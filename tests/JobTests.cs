@@ -73,6 +73,10 @@ namespace AAB.Tests
 
             w.Run(() => w.Page.Load("<Items><Item type='SearchHistory'><Title>three</Title></Item></Items>", "br", "yes"));
             Assert.Equal(new[] { "Recent searches", "three" }.Concat(Links), w.Shown);
+
+            w.Run(() => w.Page.LoadConfig("<SCDropConfig><Sections><Section type='Answer'/></Sections></SCDropConfig>", "SearchBox", "false", "Down", "en-US"));
+            w.Run(() => w.Page.Load("<Items><Item type='Answer'><Title>ans</Title></Item></Items>", "br", "no"));
+            Assert.Equal(new[] { "Answer", "ans" }.Concat(Links), w.Shown);
         }
 
         [Fact]
