@@ -11,7 +11,7 @@ namespace AAB
     {
         public string ItemType;
         public int[] TitleHighlightPos;
-        public Item2 ItemData;
+        public ItemData ItemData;
 
         public Item()
         {

@@ -21,7 +21,7 @@ namespace AAB
     {
         private int selectedItem;
         private List<Item> items = new List<Item>();
-        private List<Item2> items2 = new List<Item2>();
+        private List<ItemData> items2 = new List<ItemData>();
         private double minUiHeight = 42;
         private Dictionary<string,Section> sections = new Dictionary<string,Section>();
         private List<Section> sectionPositions = new List<Section>();
@@ -112,7 +112,7 @@ namespace AAB
                  App.SelectItem(null);
              }
          }
-         public void DeleteItem(Item2 item)
+         public void DeleteItem(ItemData item)
          {
              App.DeleteItem(item.ItemType,item.Url, item.Title);
              int position = items2.IndexOf(item);
@@ -451,7 +451,7 @@ namespace AAB
                                 continue;
                             }
                             discardItem = false;
-                            Item2 item = new Item2();
+                            ItemData item = new ItemData();
                             item.ItemType = type;
                             position = GetNewItemPosition(type);
                             // Items go in at the end of their section, keeping items2 in config
@@ -530,7 +530,7 @@ namespace AAB
             int position = 0;
             int itemPosition = -1;
             int j = 0;
-            foreach (Item2 item2 in items2)
+            foreach (ItemData item2 in items2)
             {
                 // Only the first item of a later section recomputes the slot from the summed
                 // maxItems of earlier sections; later items in the same section take the next

@@ -9,7 +9,7 @@ namespace AAB {
     /// Plain data holder with public fields and no logic; nothing is checked or set by default, so
     /// callers fill every field.
     /// </summary>
-    public class Item2 {
+    public class ItemData {
 
         public string ItemType;
         public int[] TitleHighlightPos;
