@@ -21,7 +21,7 @@ namespace AAB
     {
         private int selectedItem;
         private List<Item> items = new List<Item>();
-        private List<ItemData> items2 = new List<ItemData>();
+        private List<ItemData> itemData = new List<ItemData>();
         private double minUiHeight = 42;
         private Dictionary<string,Section> sections = new Dictionary<string,Section>();
         private List<Section> sectionPositions = new List<Section>();
@@ -65,10 +65,10 @@ namespace AAB
                  case "DELETE":
                      // Delete applies only to a removable item under the selection; deletePressed
                      // stops a selection report, which DeleteItem sends itself.
-                     if (selectedItem > -1 && selectedItem < items2.Count && items2[selectedItem].Item.IsRemoveEnabled)
+                     if (selectedItem > -1 && selectedItem < itemData.Count && itemData[selectedItem].Item.IsRemoveEnabled)
                      {
-                         items2[selectedItem].Item.RemoveItem();
-                         DeleteItem(items2[selectedItem]);
+                         itemData[selectedItem].Item.RemoveItem();
+                         DeleteItem(itemData[selectedItem]);
                      }
                      deletePressed = true;
                      break;
@@ -81,21 +81,21 @@ namespace AAB
              {
                  if (selectedItem > -1)
                  {
-                     if (selectedItem < items2.Count)
+                     if (selectedItem < itemData.Count)
                      {
                          if (enterPressed)
                          {
-                             App.ClickItem(items2[selectedItem].Item);
+                             App.ClickItem(itemData[selectedItem].Item);
                              return;
                          }
-                         App.SelectItem(items2[selectedItem].Item);
+                         App.SelectItem(itemData[selectedItem].Item);
                          return;
                      }
                      else
                      {
                          if (enterPressed)
                          {
-                             if (selectedItem == items2.Count)
+                             if (selectedItem == itemData.Count)
                                  App.LinkClick("SEARCH" );
                              else
                                  App.LinkClick("OPTIONS");
@@ -115,11 +115,11 @@ namespace AAB
          public void DeleteItem(ItemData item)
          {
              App.DeleteItem(item.ItemType,item.Url, item.Title);
-             int position = items2.IndexOf(item);
+             int position = itemData.IndexOf(item);
              string sectionType = item.ItemType;
-             items2.Remove(item);
+             itemData.Remove(item);
 
-             // The section count must drop together with items2, because GetNewItemPosition and
+             // The section count must drop together with itemData, because GetNewItemPosition and
              // BindData rely on it.
              sections[sectionType].ItemCount -=1;
 
@@ -129,9 +129,9 @@ namespace AAB
              if (selectedItem == position)
                  SelectCurrentItem();
 
-             if (selectedItem > -1 && selectedItem < items2.Count)
+             if (selectedItem > -1 && selectedItem < itemData.Count)
              {
-                 App.SelectItem(items2[selectedItem].Item); 
+                 App.SelectItem(itemData[selectedItem].Item); 
              }
          }
          public void HideEmptySection(string sectionType)
@@ -141,7 +141,7 @@ namespace AAB
          }
          public int GetItemIndex(Item item)
          {
-             int index = items2.IndexOf(item.ItemData);
+             int index = itemData.IndexOf(item.ItemData);
              return index;
          }
         [ScriptableMember]
@@ -155,7 +155,7 @@ namespace AAB
             // longer than a title is not clamped here.
             App.HighlightLength = query.Length;
             // Only the exact string "yes" clears the previous items; any other value appends to
-            // items2 and keeps the current selection.
+            // itemData and keeps the current selection.
             LoadData2(reset=="yes");
             return true;
         }
@@ -221,7 +221,7 @@ namespace AAB
             selectedItem = -1;
             UnselectCurrentItem();
             items.Clear();
-            items2.Clear();
+            itemData.Clear();
             sections.Clear();
             sectionPositions.Clear();
             this.spSections.Children.Clear();
@@ -336,11 +336,11 @@ namespace AAB
         private void SelectNextItem()
         {
             UnselectCurrentItem();
-            // Valid indexes run from -1 (nothing, the query itself) through items2.Count - 1
-            // (items), items2.Count (logo link) and items2.Count + 1 (Options); with 3 items the
+            // Valid indexes run from -1 (nothing, the query itself) through itemData.Count - 1
+            // (items), itemData.Count (logo link) and itemData.Count + 1 (Options); with 3 items the
             // cycle is -1,0,1,2,3,4,-1.
             selectedItem++;
-            if(selectedItem>items2.Count+1)
+            if(selectedItem>itemData.Count+1)
                 selectedItem=-1;
             SelectCurrentItem();
         }
@@ -349,13 +349,13 @@ namespace AAB
             UnselectCurrentItem();
             selectedItem--;
             if(selectedItem<-1)
-                selectedItem=items2.Count+1;
+                selectedItem=itemData.Count+1;
             SelectCurrentItem();
         }
         private void UnselectCurrentItem()
         {
-            if(selectedItem>-1 && selectedItem<items2.Count)
-                VisualStateManager.GoToState(items2[selectedItem].Item, "Unselected", true);
+            if(selectedItem>-1 && selectedItem<itemData.Count)
+                VisualStateManager.GoToState(itemData[selectedItem].Item, "Unselected", true);
             VisualStateManager.GoToState(this.lnkOptions, "Unfocused", true);
             VisualStateManager.GoToState(this.lnkLogo, "Unfocused", true); 
         }
@@ -363,11 +363,11 @@ namespace AAB
         {
             if (selectedItem > -1)
             {
-                if (selectedItem < items2.Count)
-                    VisualStateManager.GoToState(items2[selectedItem].Item, "Selected", true);
+                if (selectedItem < itemData.Count)
+                    VisualStateManager.GoToState(itemData[selectedItem].Item, "Selected", true);
                 else
                 {
-                    if (selectedItem == items2.Count)
+                    if (selectedItem == itemData.Count)
                         VisualStateManager.GoToState(this.lnkLogo, "Focused", true);
                     else
                         VisualStateManager.GoToState(this.lnkOptions, "Focused", true);
@@ -399,7 +399,7 @@ namespace AAB
             {
                 selectedItem = -1;
                 UnselectCurrentItem();
-                items2.Clear();
+                itemData.Clear();
                 for (int i = 0; i < sectionPositions.Count; i++)
                 {
                     sectionPositions[i].ItemCount = 0;
@@ -454,9 +454,9 @@ namespace AAB
                             ItemData item = new ItemData();
                             item.ItemType = type;
                             position = GetNewItemPosition(type);
-                            // Items go in at the end of their section, keeping items2 in config
+                            // Items go in at the end of their section, keeping itemData in config
                             // order however the host interleaves types.
-                            items2.Insert(position, item);
+                            itemData.Insert(position, item);
                             sections[type].ItemCount += 1;
 
                             break;
@@ -475,15 +475,15 @@ namespace AAB
                             }
                             // position is the slot of the latest accepted Item, so child elements
                             // are only valid after their Item element.
-                            items2[position].TitleHighlightPos = highlight;
+                            itemData[position].TitleHighlightPos = highlight;
                             reader.Read();
-                            items2[position].Title = reader.Value;
+                            itemData[position].Title = reader.Value;
                            
                             break;
                         case "Url":
                             if (discardItem) continue;
                             reader.Read();
-                            items2[position].Url = reader.Value;
+                            itemData[position].Url = reader.Value;
                             break;
                         case "Desc":
                             if (discardItem) continue;
@@ -493,13 +493,13 @@ namespace AAB
                             int index = reader.Value.LastIndexOf('[');
                             if (index > -1)
                             {
-                                items2[position].AnswerAttribution = reader.Value.Substring(index);
-                                items2[position].AnswerDesc = reader.Value.Remove(index);                              
+                                itemData[position].AnswerAttribution = reader.Value.Substring(index);
+                                itemData[position].AnswerDesc = reader.Value.Remove(index);                              
                             }
                             else
                             {
-                                items2[position].AnswerAttribution = "";
-                                items2[position].AnswerDesc = reader.Value;
+                                itemData[position].AnswerAttribution = "";
+                                itemData[position].AnswerDesc = reader.Value;
                             }
                             break;
                         case "Image":
@@ -508,10 +508,10 @@ namespace AAB
                             double Height = (!string.IsNullOrEmpty(reader.GetAttribute("height"))) ? System.Convert.ToDouble(reader.GetAttribute("height")) : 0.0;
                             double Width = (!string.IsNullOrEmpty(reader.GetAttribute("width"))) ? System.Convert.ToDouble(reader.GetAttribute("width")) : 0.0;
                             string alt = reader.GetAttribute("alt");
-                            items2[position].ImageSource = (!string.IsNullOrEmpty(src)) ? src : string.Empty;
-                            items2[position].ImageAltText = (!string.IsNullOrEmpty(alt)) ? alt : string.Empty;
-                            items2[position].Height = Height;
-                            items2[position].Width = Width;
+                            itemData[position].ImageSource = (!string.IsNullOrEmpty(src)) ? src : string.Empty;
+                            itemData[position].ImageAltText = (!string.IsNullOrEmpty(alt)) ? alt : string.Empty;
+                            itemData[position].Height = Height;
+                            itemData[position].Width = Width;
 
                             break;
                     }
@@ -530,14 +530,14 @@ namespace AAB
             int position = 0;
             int itemPosition = -1;
             int j = 0;
-            foreach (ItemData item2 in items2)
+            foreach (ItemData data in itemData)
             {
                 // Only the first item of a later section recomputes the slot from the summed
                 // maxItems of earlier sections; later items in the same section take the next
                 // slot.
-                if (position < sections[item2.ItemType].SectionPosition)
+                if (position < sections[data.ItemType].SectionPosition)
                 {
-                    position = sections[item2.ItemType].SectionPosition;
+                    position = sections[data.ItemType].SectionPosition;
                     itemPosition = 0;
                     for (int i = 0; i < position; i++)
                     {
@@ -548,31 +548,31 @@ namespace AAB
                     itemPosition++;
 
                 Item item = items[itemPosition];
-                item.ItemType = item2.ItemType;
-                item.TitleHighlightPos = item2.TitleHighlightPos;
-                item.Title = item2.Title;
-                item.Url = item2.Url;
-                item.AnswerAttribution = item2.AnswerAttribution;
-                item.AnswerDesc = item2.AnswerDesc;
-                item.ImageSource = item2.ImageSource;
-                item.ImageAltText = item2.ImageAltText;
-                if (item2.ItemType == "ImageSuggestion")
+                item.ItemType = data.ItemType;
+                item.TitleHighlightPos = data.TitleHighlightPos;
+                item.Title = data.Title;
+                item.Url = data.Url;
+                item.AnswerAttribution = data.AnswerAttribution;
+                item.AnswerDesc = data.AnswerDesc;
+                item.ImageSource = data.ImageSource;
+                item.ImageAltText = data.ImageAltText;
+                if (data.ItemType == "ImageSuggestion")
                 {
                     double width = 1;
-                    if(item2.Height!=0 && item2.Width!=0)
-                        width = item2.Width * 70 / item2.Height;
+                    if(data.Height!=0 && data.Width!=0)
+                        width = data.Width * 70 / data.Height;
                     sections["ImageSuggestion"].spItemsImageSuggestion.ColumnDefinitions[j].Width = new GridLength(width, GridUnitType.Star);
                     j++;
                 }
-                if (item2.ItemType == "Answer")
+                if (data.ItemType == "Answer")
                 {
-                    item.imgAnswerImage.MaxHeight = item2.Height;
+                    item.imgAnswerImage.MaxHeight = data.Height;
                     
                 }
 
-                item2.Item = item;
-                // The two-way link lets GetItemIndex find an Item's position in items2.
-                item.ItemData = item2;
+                data.Item = item;
+                // The two-way link lets GetItemIndex find an Item's position in itemData.
+                item.ItemData = data;
                 VisualStateManager.GoToState(item, "Unselected", false);
                 item.Visibility = Visibility.Visible;
 
