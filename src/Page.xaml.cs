@@ -156,7 +156,7 @@ namespace AAB
             App.HighlightLength = query.Length;
             // Only the exact string "yes" clears the previous items; any other value appends to
             // itemData and keeps the current selection.
-            LoadData2(reset=="yes");
+            LoadData(reset=="yes");
             return true;
         }
 
@@ -207,15 +207,15 @@ namespace AAB
                     if (resLoc != null) part.Load(resLoc.Stream);
                 }
 
-                // ResourceMan must be set before ResetUI2, which reads section headers and the
+                // ResourceMan must be set before ResetUI, which reads section headers and the
                 // Options text through it.
                 App.ResourceMan = new ResourceManager("AABLoc.Resources.AdvancedAddressBarLocalizedStrings", a);
             }
 
-            ResetUI2();
+            ResetUI();
             return true;
         }
-        private void ResetUI2(){
+        private void ResetUI(){
             // The selection is reset before the lists are cleared so that UnselectCurrentItem
             // never indexes an item that is being removed.
             selectedItem = -1;
@@ -393,7 +393,7 @@ namespace AAB
             return totalPosition;
         }
 
-        private void LoadData2(bool reset)
+        private void LoadData(bool reset)
         {
             if (reset)
             {
