@@ -5,7 +5,7 @@ using Xunit;
 
 namespace AAB.Tests
 {
-    public class JobTests
+    public class DropWindowTests
     {
         const string Config = "<SCDropConfig><Sections><Section type='SearchHistory' maxItems='2'/><Section type='Answer'/></Sections></SCDropConfig>";
         const string Data = "<Items><Item type='SearchHistory'><Title>one</Title><Url>u1</Url></Item><Item type='SearchHistory'><Title>two</Title></Item><Item type='Answer'><Title>ans</Title></Item></Items>";
